@@ -84,6 +84,8 @@ namespace MyEMRRDP
 
             OpenChannel = openChannel;
             EntryPoints = entryPoints;
+
+            mainFTPDrop = this;
         }
 
         /// <summary>

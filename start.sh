@@ -1,0 +1,11 @@
+#!/usr/bin/env bash
+# Builds if needed and runs the plug-in in the Remote Desktop client stand-in (stubs/RdpClient):
+#   bash start.sh SERVERNAME < lines of SetPersonal fields
+# under the user's display, or under xvfb-run where there is none.
+set -euo pipefail
+cd "$(dirname "$0")"
+dotnet build stubs/RdpClient -nologo -v q >&2
+run=(mono stubs/RdpClient/bin/Debug/net48/RdpClient.exe "$@")
+[ -n "${DISPLAY:-}" ] || run=(xvfb-run -a "${run[@]}")
+export MONO_IOMAP=all
+exec "${run[@]}"
