@@ -5,7 +5,9 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build stubs/RdpClient -nologo -v q >&2
-run=(mono stubs/RdpClient/bin/Debug/net48/RdpClient.exe "$@")
+run=(env "ProgramFiles=$PWD/stubs/ProgramFiles" "ProgramFiles(x86)=$PWD/stubs/ProgramFiles"
+     mono stubs/RdpClient/bin/Debug/net48/RdpClient.exe "$@")
 [ -n "${DISPLAY:-}" ] || run=(xvfb-run -a "${run[@]}")
+[ -e /dev/snd ] || export ALSA_CONFIG_PATH=$PWD/stubs/alsa-null.conf
 export MONO_IOMAP=all
 exec "${run[@]}"

@@ -15,10 +15,12 @@ fi
 
 dotnet build stubs/RdpClient -nologo -v q
 dotnet build tests -nologo -v q
+bash ftps-server.sh
 runner=${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 
 # A home of its own for the run: the registry that Position() writes and the Desktop.
 export HOME=$(mktemp -d)
 mkdir -p "$HOME/Desktop"
-export MONO_IOMAP=all
-xvfb-run -a mono "$runner" tests/bin/Debug/net48/FTPDrop.Tests.dll
+export MONO_IOMAP=all ALSA_CONFIG_PATH=$PWD/stubs/alsa-null.conf
+xvfb-run -a env "ProgramFiles=$PWD/stubs/ProgramFiles" "ProgramFiles(x86)=$PWD/stubs/ProgramFiles" \
+    mono "$runner" tests/bin/Debug/net48/FTPDrop.Tests.dll

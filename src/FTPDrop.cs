@@ -557,8 +557,8 @@ namespace MyEMRRDP
                     original.SelectActiveFrame(dimension, i);
                     using (Bitmap bitmap = new Bitmap(original))
                     {
-                        filePaths[i] = string.Format(@"{0}\{1}.jpg", Path.GetDirectoryName(fileName),
-                          Path.GetFileNameWithoutExtension(fileName));
+                        filePaths[i] = Path.Combine(Path.GetDirectoryName(fileName),
+                          Path.GetFileNameWithoutExtension(fileName) + ".jpg");
                         File.Delete(filePaths[i]);
                         bitmap.Save(filePaths[i], System.Drawing.Imaging.ImageFormat.Jpeg);
                     }
