@@ -89,15 +89,15 @@ namespace MyEMRRDP
         }
 
         /// <summary>
-        /// The position is saved on every close request. Unless RealClosing is set, the close is
-        /// cancelled and the form only hides, so FormClosed and the channel close run only on a
-        /// real close.
+        /// The position is saved on every close request. Unless RealClosing is set or Windows is
+        /// shutting down or logging off, the close is cancelled and the form only hides, so
+        /// FormClosed and the channel close run only on a real close.
         /// </summary>
         private void FTPDrop_FormClosing(object sender, FormClosingEventArgs e)
         {
             Position(true);
 
-            if (!RealClosing)
+            if (!RealClosing && e.CloseReason != CloseReason.WindowsShutDown)
             {
                 e.Cancel = true;
                 this.Visible = false;
@@ -453,19 +453,21 @@ namespace MyEMRRDP
                 
                 int iReadBufferSize;
                 
-                FileStream fileStream = file.OpenRead();
-
-                // Copies in 2048-byte blocks until Read returns 0 at end of file.
-                iReadBufferSize = fileStream.Read(buffer, 0, iBufferSize);
-
-                while (iReadBufferSize != 0)
+                using (dataStream)
+                using (FileStream fileStream = file.OpenRead())
                 {
-                    dataStream.Write(buffer, 0, iReadBufferSize);
+                    // Copies in 2048-byte blocks until Read returns 0 at end of file.
                     iReadBufferSize = fileStream.Read(buffer, 0, iBufferSize);
-                }
 
-                dataStream.Close();
-                fileStream.Close();
+                    while (iReadBufferSize != 0)
+                    {
+                        dataStream.Write(buffer, 0, iReadBufferSize);
+                        iReadBufferSize = fileStream.Read(buffer, 0, iBufferSize);
+                    }
+
+                    dataStream.Close();
+                    fileStream.Close();
+                }
 
                 // Does file strfqFTPfileName exist?
                 if (DoesFileExist(strfqFTPName, m_strFTPUser, m_strFTPPwd))
@@ -477,6 +479,7 @@ namespace MyEMRRDP
                     requestDelete.KeepAlive = true;
                     requestDelete.Method = WebRequestMethods.Ftp.DeleteFile;
                     FtpWebResponse responseDelete = (FtpWebResponse)requestDelete.GetResponse();
+                    responseDelete.Close();
                 }
 
                 FtpWebRequest requestRename = (FtpWebRequest)FtpWebRequest.Create(new Uri(strfqFTPfromName));
@@ -487,6 +490,7 @@ namespace MyEMRRDP
                 requestRename.Method = WebRequestMethods.Ftp.Rename;
                 requestRename.RenameTo = TrimBuffer(strFTPfromFileName, strBuffer);
                 FtpWebResponse responseRename = (FtpWebResponse)requestRename.GetResponse();
+                responseRename.Close();
 
                 string filePath;
 
@@ -595,13 +599,14 @@ namespace MyEMRRDP
             try
             {
                 FtpWebResponse responseSize = (FtpWebResponse)requestSize.GetResponse();
+                responseSize.Close();
                 bExist = true;
             }
             catch (WebException ex)
             {
                 FtpWebResponse response = (FtpWebResponse)ex.Response;
 
-                if (response.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable)
+                if (response != null && response.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable)
                 {
                     bExist = false;
                     // Physically non-existent
@@ -934,18 +939,22 @@ namespace MyEMRRDP
                 request.AuthenticationLevel = System.Net.Security.AuthenticationLevel.MutualAuthRequested;
                 request.ImpersonationLevel = System.Security.Principal.TokenImpersonationLevel.Identification;
 
-                StreamReader reader = new StreamReader(request.GetResponse().GetResponseStream());
+                using (WebResponse response = request.GetResponse())
+                using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                {
+                    string strDesktopPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                    string strDesktopFTPPathFileName = strDesktopPath + @"\" + strFTPPathFileName;
+                    // File.Delete does not throw when the file is absent, so a first download works
+                    // too.
+                    File.Delete(strDesktopFTPPathFileName);
 
-                string strDesktopPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-                string strDesktopFTPPathFileName = strDesktopPath + @"\" + strFTPPathFileName;
-                // File.Delete does not throw when the file is absent, so a first download works
-                // too.
-                File.Delete(strDesktopFTPPathFileName);
-
-                StreamWriter writer = new StreamWriter(strDesktopFTPPathFileName);
-                writer.Write(reader.ReadToEnd());
-                writer.Flush();
-                writer.Close();
+                    using (StreamWriter writer = new StreamWriter(strDesktopFTPPathFileName))
+                    {
+                        writer.Write(reader.ReadToEnd());
+                        writer.Flush();
+                        writer.Close();
+                    }
+                }
 
                 this.Cursor = Cursors.Arrow;
 
@@ -1005,12 +1014,13 @@ namespace MyEMRRDP
             try
             {
                 FtpWebResponse responseSize = (FtpWebResponse)requestSize.GetResponse();
+                responseSize.Close();
             }
             catch (WebException ex)
             {
                 FtpWebResponse response = (FtpWebResponse)ex.Response;
 
-                if (response.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable)
+                if (response != null && response.StatusCode == FtpStatusCode.ActionNotTakenFileUnavailable)
                 {
                     MessageBox.Show(strFTPPathFileName + " does not exist in your data folder.");
                     return false;

@@ -125,6 +125,26 @@ namespace FTPDrop.Tests
         }
 
         [Fact]
+        public void DownloadThatCannotBeSavedClosesItsConnection()
+        {
+            File.WriteAllText(Home + "/Data/PatQuery.txt", "patients\r\n");
+            SetPersonal("1001", "DISPLAY");
+            Directory.Delete(desktop, true);
+            try
+            {
+                Click("tsbPatQuery");
+                Assert.Contains("PatQuery.txt", Host.CloseMessageBox());
+                // Established (01) connections to port 2121 (0849) in /proc/net/tcp.
+                Host.WaitFor(() => File.ReadLines("/proc/net/tcp").Select(line => line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                    .Count(field => field[2].EndsWith(":0849") && field[3] == "01") == 0, 5);
+            }
+            finally
+            {
+                Directory.CreateDirectory(desktop);
+            }
+        }
+
+        [Fact]
         public void DownloadWithoutSettingsSendsNoRequest()
         {
             // Nothing listens on port 1: a request would end in a WebException message.
