@@ -178,8 +178,7 @@ namespace MyEMRRDP
 
             if (strSplit.GetUpperBound(0) < 8)
             {
-                int iResult = strSplit.GetUpperBound(0);
-                MessageBox.Show("Incorrect number of SetPersonal parameters. GetUpperBound = " + iResult.ToString(), Application.ProductName, MessageBoxButtons.OK);
+                MessageBox.Show("Incorrect number of SetPersonal parameters. GetUpperBound = " + strSplit.GetUpperBound(0).ToString(), Application.ProductName, MessageBoxButtons.OK);
                 return;
             }
 
@@ -336,7 +335,7 @@ namespace MyEMRRDP
                         {
                             if (!Upload(strFile, strChart, this.m_strWindow))
                             {
-                                MessageBox.Show("FTPDrop_DragDrop(...) files on \r\n\r\n" + strFile.ToString() + "\r\n\r\nafter 3 attempts.", Application.ProductName);
+                                MessageBox.Show("FTPDrop_DragDrop(...) files on \r\n\r\n" + strFile + "\r\n\r\nafter 3 attempts.", Application.ProductName);
                             }
                         }
                     }
@@ -435,8 +434,6 @@ namespace MyEMRRDP
                 string strfqFTPfromName = "ftp://" + m_strFTPURL + strFTPfromFileName;
 
                 FtpWebRequest request = (FtpWebRequest)FtpWebRequest.Create(new Uri(strfqFTPfromName));
-
-                int iTimeOut = request.Timeout;
 
                 request.EnableSsl = true;
                 request.UsePassive = true;
@@ -551,8 +548,6 @@ namespace MyEMRRDP
             {
                 System.Drawing.Imaging.FrameDimension dimension =
                      new System.Drawing.Imaging.FrameDimension(original.FrameDimensionsList[0]);
-
-                int fc = original.GetFrameCount(dimension);
 
                 string[] filePaths = new string[1];
 
