@@ -746,8 +746,8 @@ namespace MyEMRRDP
             {
                 timer1.Enabled = false;
 
-                string strOPOSCache = Environment.GetEnvironmentVariable("TEMP", EnvironmentVariableTarget.User);
-                string strfqOPOSCache = strOPOSCache + @"\OPOSCache.txt";
+                string strTempFolder = Environment.GetEnvironmentVariable("TEMP", EnvironmentVariableTarget.User);
+                string strfqOPOSCache = strTempFolder + @"\OPOSCache.txt";
 
                 if (!File.Exists(strfqOPOSCache))
                 {
