@@ -50,17 +50,17 @@ namespace MyEMRRDP
                     return;
                 }
 
-                // Returns once the form has loaded, so channel data that follows finds it.
-                ManualResetEvent loaded = new ManualResetEvent(false);
+                // Returns once the form is shown, so channel data and events that follow find it.
+                ManualResetEvent shown = new ManualResetEvent(false);
                 Thread formThread = new Thread(delegate ()
                 {
                     FTPDrop form = new FTPDrop(strServerName, EntryPoints, openChannel);
-                    form.Load += delegate { loaded.Set(); };
+                    form.Shown += delegate { shown.Set(); };
                     Application.Run(form);
                 });
                 formThread.SetApartmentState(ApartmentState.STA);
                 formThread.Start();
-                loaded.WaitOne();
+                shown.WaitOne();
             }
             else if (initEvent == WtsApi32.CHANNEL_EVENT_DISCONNECTED || initEvent == WtsApi32.CHANNEL_EVENT_TERMINATED)
             {
